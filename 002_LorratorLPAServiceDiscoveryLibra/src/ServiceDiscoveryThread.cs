@@ -326,7 +326,7 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor
         {
             try
             {
-                UdpClient udpClient = new UdpClient();
+                UdpClient udpClient = new UdpClient() { EnableBroadcast = true };
                 byte[] payload = NetworkDiscoveryProtocolHandler.RequestPacket(configuration.ListenPort);
                 IPEndPoint endPoint = new IPEndPoint(message.Destination, message.Port);
                 udpClient.BeginSend(payload, payload.Length, endPoint, new AsyncCallback(SendCompleteCallback), udpClient);

@@ -24,7 +24,7 @@ namespace Lorrator.LPAServiceDiscoveryLibrary
                 // find installed location of CMP
                 string cmppath = Path.GetDirectoryName(assemblypath);
 
-                string filepath = string.Format(@"{0}\CMPClientNICList.txt", cmppath);
+                string filepath = Path.Combine(cmppath, "CMPClientNICList.txt");
 
                 // file does exist
                 if (File.Exists(filepath))
