@@ -7,11 +7,16 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Interfac
         , ServerOK
         ,ServerOff
          , ServerFault
+        , Discovered
+        , Connected
+        , HardwareReceiving
+        , HardwareOK
+        , HardwareStopped
     }
 
     /// <summary>
-    /// Told the discovered service name; the state and message-service members have no caller in
-    /// these files.
+    /// Told the discovered service name, the state of the connection to it and whether its message
+    /// service is connected.
     /// </summary>
     public interface IConnectionListener
     {

@@ -28,7 +28,7 @@ namespace Lorrator.LPAStatus.DataModel
             try
             {
                 string examplePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                string filename = string.Format("{0}\\{1}",
+                string filename = System.IO.Path.Combine(
                     System.IO.Path.GetDirectoryName(examplePath),
                     "MQTTStatusClientConfiguration.xml");
 

@@ -259,6 +259,7 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
             };
             var info = new Lorrator.StatusLibrary.DataEntities.FullDeviceInfo()
             {
+                HardwareAddress = topic,
                 Address = topic,
                 ID = topic,
                 LastResultTime = DateTime.Parse(split[1]),
@@ -388,6 +389,7 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
 
                     var info = new Lorrator.StatusLibrary.DataEntities.FullDeviceInfo()
                     {
+                        HardwareAddress = topic,
                         ID = identifier,
                         LastResultTime = statusResult.TestDateTime,
                         PercentageComplete = 100.0,
