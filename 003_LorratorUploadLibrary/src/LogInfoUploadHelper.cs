@@ -12,9 +12,9 @@ namespace Lorrator.UploadLibrary
             ref Int32 startOffset, int structureSize)
         {
             LogInfoUpload logInfoUpload = null;
-            // A record is read only if the whole structure fits strictly before the end of the
-            // buffer; otherwise null is returned and the offset is left unchanged.
-            if (startOffset + structureSize < buffer.Length)
+            // A record is read only if the whole structure fits within the buffer; otherwise null
+            // is returned and the offset is left unchanged.
+            if (startOffset + structureSize <= buffer.Length)
             {
                 logInfoUpload = new LogInfoUpload();
 
@@ -54,7 +54,7 @@ namespace Lorrator.UploadLibrary
                     if ((Int16)temperatureValue == Int16.MinValue)
                         logInfo.TemperatureValue = null;
                     else
-                        logInfo.TemperatureValue = temperatureValue / 100.0;
+                        logInfo.TemperatureValue = (Int32)temperatureValue / 100.0;
 
                     logInfo.TestMode = ConvertValue32(buffer, ref startOffset);
                     logInfo.TestTime = (Int32)ConvertValue32(buffer, ref startOffset);

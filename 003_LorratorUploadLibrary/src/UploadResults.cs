@@ -4,6 +4,7 @@ using Lorrator.Library.Helpers;
 using Lorrator.MODTCPLibrary.Interfaces.Messages;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -116,12 +117,12 @@ namespace Lorrator.UploadLibrary
             if (info.RHValue == null)
                 message.Append(",\"\"");
             else
-                message.AppendFormat(",{0:0.00}", info.RHValue.Value);
+                message.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.00}", info.RHValue.Value);
 
             if (info.TemperatureValue == null)
                 message.Append(",\"\"");
             else
-                message.AppendFormat(",{0:0.00}", info.TemperatureValue.Value);
+                message.AppendFormat(CultureInfo.InvariantCulture, ",{0:0.00}", info.TemperatureValue.Value);
 
             return message.ToString();
         }

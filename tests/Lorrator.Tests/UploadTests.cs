@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Lorrator.Library.DataEntities.Messages.Database;
 using Lorrator.Library.DataEntities.Messages.Events;
@@ -64,8 +65,7 @@ namespace Lorrator.Tests
         [Fact]
         public void ConvertReadsOneRegisterRecord()
         {
-            List<ushort> words = Record(1765706400, 12, 4523, 0xFFFF8000);
-            words.Add(0);
+            List<ushort> words = Record(1765706400, 12, 4523, unchecked((uint)-550));
             int offset = 0;
 
             LogInfoUpload upload = LogInfoUploadHelper.Convert(words.ToArray(), ref offset, 42);
@@ -77,13 +77,14 @@ namespace Lorrator.Tests
             Assert.Equal(new[] { 12, 3, 2, 60, 25, 7 }, new[] { info.TestNumber, info.State, (int)info.TestMode, info.TestTime, info.Flow, info.LEDLevel });
             Assert.Equal(new[] { 100, 50, 10, 5, 4, 3, 2, 1 }, info.Count);
             Assert.Equal(45.23, info.RHValue);
-            Assert.Null(info.TemperatureValue);
+            Assert.Equal(-5.5, info.TemperatureValue);
         }
 
         [Fact]
         public void ConvertSkipsAnEmptySlotAndStopsAtTheBufferEnd()
         {
             List<ushort> words = Record(0, 12, 0, 0);
+            words.RemoveAt(41);
             int offset = 0;
             Assert.Null(LogInfoUploadHelper.Convert(words.ToArray(), ref offset, 42));
             Assert.Equal(0, offset);
@@ -133,8 +134,11 @@ namespace Lorrator.Tests
             LogInfoUpload upload = LogInfoUploadHelper.Convert(words.ToArray(), ref offset, 42);
             upload.Identifier = "M1";
             Guid id = Guid.NewGuid();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
             new UploadResults(folder).GenerateCSV(id, new List<LogInfoUpload> { upload }, "lpa_");
+            CultureInfo.CurrentCulture = culture;
 
             string[] csv = File.ReadAllLines(folder + "lpa_" + id + ".csv");
             Assert.Equal(2, csv.Length);
