@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -112,6 +113,8 @@ namespace Lorrator.Tests
                 ConnectionInformation = new ConnectionInformation { Broker = "127.0.0.1", Port = port, UserName = "lpa", Password = "secret", Root = "lab/", EncryptFilename = ConfigurationFile }
             });
             MQTTCommsController.Instance = null;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
                 StatusViewModel view = Program.Start(Add);
@@ -140,9 +143,20 @@ namespace Lorrator.Tests
                 MQTTCommsController.Instance = null;
                 Program.Start(Add);
                 WaitFor(() => Count("Service: 127.0.0.1") == 2);
+                Program.Stop();
+
+                // An encrypted copy that cannot be written still leaves usable credentials.
+                TP.Library.Helpers.XmlHelper.Write(ConfigurationFile, new MQTTStatusClientConfiguration
+                {
+                    ConnectionInformation = new ConnectionInformation { Broker = "127.0.0.1", Port = port, UserName = "lpa", Password = "secret", Root = "lab/", EncryptFilename = folder + "/missing/copy.xml" }
+                });
+                MQTTCommsController.Instance = null;
+                Program.Start(Add);
+                WaitFor(() => Count("Service: 127.0.0.1") == 3);
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 Program.Stop();
                 broker.Kill();
                 File.Delete(ConfigurationFile);

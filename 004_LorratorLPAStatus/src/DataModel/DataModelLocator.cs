@@ -45,7 +45,15 @@ namespace Lorrator.LPAStatus.DataModel
                         {
                             string encryptedFilename = configuration.ConnectionInformation.EncryptFilename;
                             configuration.ConnectionInformation.EncryptFilename = null;
-                            TP.Library.Helpers.XmlHelper.Write(encryptedFilename, configuration);
+                            try
+                            {
+                                TP.Library.Helpers.XmlHelper.Write(encryptedFilename, configuration);
+                            }
+                            catch (System.Exception e)
+                            {
+                                // The file stays as it was; the decryption below still runs.
+                                System.Diagnostics.Trace.WriteLine("Encrypted configuration not written: " + e.Message);
+                            }
                         }
                     }
 

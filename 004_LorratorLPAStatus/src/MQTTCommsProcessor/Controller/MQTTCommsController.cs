@@ -284,12 +284,12 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
                             break;
 
                         case "RH":
-                            statusResult.RH = Double.Parse(value);
+                            statusResult.RH = Double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
                             info.RH = statusResult.RH.Value;
                             break;
 
                         case "TP":
-                            statusResult.Temperature = Double.Parse(value);
+                            statusResult.Temperature = Double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
                             info.Temperature = statusResult.Temperature.Value;
                             break;
 
@@ -334,7 +334,7 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
         }
 
         /// <summary>
-        /// Parse failures are swallowed here without a trace, so bad JSON leaves no record.
+        /// Parse failures are traced here, and the message is dropped.
         /// </summary>
         private void CreateFromJSON(string topic, string resultLine)
         {
@@ -348,7 +348,7 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
                     System.Runtime.Serialization.Json.DataContractJsonSerializer js = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(Lorrator.Library.MQTT.MQTTJSON));
                     SensorInformation = js.ReadObject(stream) as Lorrator.Library.MQTT.MQTTJSON;
                     stream.Close();
-                    var testDateTime = DateTime.Parse(SensorInformation.TestDateTime);
+                    var testDateTime = DateTime.Parse(SensorInformation.TestDateTime, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AdjustToUniversal);
 
                     if (SensorInformation != null)
                     {
@@ -370,8 +370,9 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
                             Temperature = SensorInformation.Temperature,
                             GroupByAssociatedInformation = SensorInformation.TestReference
                         };
-                        // Keeps the parsed wall-clock fields but marks them as UTC and drops
-                        // fractions of a second; for example 10:15:30.750 becomes 10:15:30 UTC.
+                        // Keeps the parsed wall-clock fields (converted to UTC where the text has a
+                        // marker or offset) but marks them as UTC and drops fractions of a second;
+                        // for example 10:15:30.750 becomes 10:15:30 UTC.
                         statusResult.TestDateTime = new DateTime(testDateTime.Year, testDateTime.Month, testDateTime.Day, testDateTime.Hour, testDateTime.Minute, testDateTime.Second, DateTimeKind.Utc);
                     }
                 }
@@ -419,6 +420,7 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
             }
             catch (Exception ex)
             {
+                Trace.WriteLine("MQTT JSON result error:" + ex.Message);
             }
         }
 
