@@ -319,14 +319,15 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor
         }
 
         /// <summary>
-        /// Each request uses its own UdpClient, closed in the send callback; the payload carries
-        /// ListenPort.
+        /// Each request uses its own UdpClient, closed in the send callback, or at once when the
+        /// send cannot start; the payload carries ListenPort.
         /// </summary>
         void ICommsTalker.Send(ServiceDiscoveryRequestMessage message)
         {
+            UdpClient udpClient = null;
             try
             {
-                UdpClient udpClient = new UdpClient() { EnableBroadcast = true };
+                udpClient = new UdpClient() { EnableBroadcast = true };
                 byte[] payload = NetworkDiscoveryProtocolHandler.RequestPacket(configuration.ListenPort);
                 IPEndPoint endPoint = new IPEndPoint(message.Destination, message.Port);
                 udpClient.BeginSend(payload, payload.Length, endPoint, new AsyncCallback(SendCompleteCallback), udpClient);
@@ -334,12 +335,21 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor
             catch (Exception e)
             {
                 System.Diagnostics.Trace.WriteLine(e.Message);
+                udpClient?.Close();
             }
         }
 
         private void SendCompleteCallback(IAsyncResult ar)
         {
             UdpClient udpClient = (UdpClient)(ar.AsyncState);
+            try
+            {
+                udpClient.EndSend(ar);
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine(e.Message);
+            }
             udpClient.Close();
         }
 
