@@ -71,14 +71,14 @@ namespace Lorrator.UploadLibrary
 
         private static UInt32 ConvertValue32(UInt16[] buffer, ref Int32 startOffset)
         {
-            UInt16 byteH = buffer[startOffset];
+            UInt16 word = buffer[startOffset];
 
             // Each 16-bit word has its two bytes swapped, and the first word holds the low half.
             // For example, words 0x3412 and 0x7856 give 0x78563412.
-            int value = ((byteH >> 8) & 0xFF) | ((byteH & 0xFF) << 8);
+            int value = ((word >> 8) & 0xFF) | ((word & 0xFF) << 8);
 
-            byteH = buffer[startOffset + 1];
-            value = value | (((byteH & 0xFF00) << 8)) | (((byteH & 0xFF) << 24));
+            word = buffer[startOffset + 1];
+            value = value | (((word & 0xFF00) << 8)) | (((word & 0xFF) << 24));
 
             // Each call uses exactly two words, so callers can count a record layout in pairs of
             // words.
@@ -98,15 +98,15 @@ namespace Lorrator.UploadLibrary
 
             while (maxLength-- > 0)
             {
-                UInt16 byteTmp = buffer[firstIndex++];
+                UInt16 word = buffer[firstIndex++];
                 // Each word holds two characters, with the high byte first, so a field of 8 words
                 // holds up to 16 characters.
-                Char c = (char)(byteTmp >> 8);
+                Char c = (char)(word >> 8);
                 if (c == 0) break;
 
                 sb.Append(c);
 
-                c = (char)(byteTmp & 0xFF);
+                c = (char)(word & 0xFF);
                 if (c == 0) break;
 
                 sb.Append(c);

@@ -96,12 +96,11 @@ namespace Lorrator.UploadLibrary
             var localTime = TimestampHelper.Convert(logInfo.TimeStamp);
             message.AppendFormat(",{0:D4}-{1:D2}-{2:D2} {3:D2}:{4:D2}:{5:D2}", localTime.Year, localTime.Month, localTime.Day, localTime.Hour, localTime.Minute, localTime.Second);
 
-            // Count[0..2] map to the 14, 6 and 4 ISO columns in that reverse order. The combined
-            // code is written as 4/6/14.
-            int iso14 = ISOHelper.ISO(info.Count[0]);
+            // Count[0..2] are the 4, 6 and 14 counts; the combined code is written as 4/6/14.
+            int iso4 = ISOHelper.ISO(info.Count[0]);
             int iso6 = ISOHelper.ISO(info.Count[1]);
-            int iso4 = ISOHelper.ISO(info.Count[2]);
-            message.AppendFormat(",{0},{1}/{2}/{3},{1},{2},{3}", logInfo.Reference, iso14, iso6, iso4);
+            int iso14 = ISOHelper.ISO(info.Count[2]);
+            message.AppendFormat(",{0},{1}/{2}/{3},{1},{2},{3}", logInfo.Reference, iso4, iso6, iso14);
 
             message.Append(",");
 

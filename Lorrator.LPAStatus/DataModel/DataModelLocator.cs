@@ -27,9 +27,9 @@ namespace Lorrator.LPAStatus.DataModel
             MQTTStatusClientConfiguration configuration = null;
             try
             {
-                string examplePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                string assemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 string filename = System.IO.Path.Combine(
-                    System.IO.Path.GetDirectoryName(examplePath),
+                    System.IO.Path.GetDirectoryName(assemblyPath),
                     "MQTTStatusClientConfiguration.xml");
 
                 if (System.IO.File.Exists(filename))

@@ -338,37 +338,37 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
         /// </summary>
         private void CreateFromJSON(string topic, string resultLine)
         {
-            byte[] myByte = System.Text.Encoding.UTF8.GetBytes(resultLine);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(resultLine);
             try
             {
-                Lorrator.Library.MQTT.MQTTJSON SensorInformation = null;
+                Lorrator.Library.MQTT.MQTTJSON sensorInformation = null;
                 Lorrator.StatusLibrary.DataEntities.StatusResult statusResult = null;
-                using (var stream = new System.IO.MemoryStream(myByte))
+                using (var stream = new System.IO.MemoryStream(bytes))
                 {
-                    System.Runtime.Serialization.Json.DataContractJsonSerializer js = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(Lorrator.Library.MQTT.MQTTJSON));
-                    SensorInformation = js.ReadObject(stream) as Lorrator.Library.MQTT.MQTTJSON;
+                    System.Runtime.Serialization.Json.DataContractJsonSerializer serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(Lorrator.Library.MQTT.MQTTJSON));
+                    sensorInformation = serializer.ReadObject(stream) as Lorrator.Library.MQTT.MQTTJSON;
                     stream.Close();
-                    var testDateTime = DateTime.Parse(SensorInformation.TestDateTime, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AdjustToUniversal);
+                    var testDateTime = DateTime.Parse(sensorInformation.TestDateTime, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AdjustToUniversal);
 
-                    if (SensorInformation != null)
+                    if (sensorInformation != null)
                     {
                         statusResult = new Lorrator.StatusLibrary.DataEntities.StatusResult()
                         {
-                            TestNumber = SensorInformation.TestNumber,
+                            TestNumber = sensorInformation.TestNumber,
                             TestDateTime = testDateTime,
                             Count = new int[]
-                            {       SensorInformation.count4,
-                                    SensorInformation.count6,
-                                    SensorInformation.count14,
-                                    SensorInformation.count21,
-                                    SensorInformation.count25,
-                                    SensorInformation.count38,
-                                    SensorInformation.count50,
-                                    SensorInformation.count70
+                            {       sensorInformation.count4,
+                                    sensorInformation.count6,
+                                    sensorInformation.count14,
+                                    sensorInformation.count21,
+                                    sensorInformation.count25,
+                                    sensorInformation.count38,
+                                    sensorInformation.count50,
+                                    sensorInformation.count70
                              },
-                            RH = SensorInformation.RH,
-                            Temperature = SensorInformation.Temperature,
-                            GroupByAssociatedInformation = SensorInformation.TestReference
+                            RH = sensorInformation.RH,
+                            Temperature = sensorInformation.Temperature,
+                            GroupByAssociatedInformation = sensorInformation.TestReference
                         };
                         // Keeps the parsed wall-clock fields (converted to UTC where the text has a
                         // marker or offset) but marks them as UTC and drops fractions of a second;
@@ -379,7 +379,7 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
 
                 if (statusResult != null)
                 {
-                    var identifier = SensorInformation.SerialNumber.ToString();
+                    var identifier = sensorInformation.SerialNumber.ToString();
                     var details = new Lorrator.StatusLibrary.DataEntities.StatusCollection()
                     {
                         HardwareAddress = topic,
