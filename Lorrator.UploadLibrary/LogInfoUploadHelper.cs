@@ -8,7 +8,7 @@ namespace Lorrator.UploadLibrary
 {
     public class LogInfoUploadHelper
     {
-        public static Library.DataEntities.Messages.Database.LogInfoUpload Convert(UInt16[] buffer,
+        public static LogInfoUpload Convert(UInt16[] buffer,
             ref Int32 startOffset, int structureSize)
         {
             LogInfoUpload logInfoUpload = null;
@@ -132,10 +132,9 @@ namespace Lorrator.UploadLibrary
             {
                 uploadInfo.LogInfoList = new List<LogInfoUpload>();
 
-                foreach (var l in src.LogInfoList)
+                foreach (var logInfoUpload in src.LogInfoList)
                 {
-                    var x = Convert(l);
-                    uploadInfo.LogInfoList.Add(x);
+                    uploadInfo.LogInfoList.Add(Convert(logInfoUpload));
                 }
             }
 
@@ -166,9 +165,9 @@ namespace Lorrator.UploadLibrary
                 Count = src.Count,
                 Flow = src.Flow,
                 LEDLevel = src.LEDLevel,
-                RHValue = (src.RH != Int32.MinValue) ? (double?)(src.RH/100.0) : null,
+                RHValue = (src.RH != Int32.MinValue) ? src.RH / 100.0 : null,
                 State = src.State,
-                TemperatureValue = (src.Temperature != Int32.MinValue) ? (double?)(src.Temperature / 100.0) : null,
+                TemperatureValue = (src.Temperature != Int32.MinValue) ? src.Temperature / 100.0 : null,
                 TestMode = (uint)src.TestMode,
                 TestNumber = src.TestNumber,
                 TestTime = src.TestTime

@@ -64,9 +64,7 @@ namespace Lorrator.UploadLibrary
                     }
 
 
-                    FileStream fs = File.Create(String.Format("{0}.rdy", filenamePrefix));
-                    fs.Close();
-                    fs.Dispose();
+                    File.Create(String.Format("{0}.rdy", filenamePrefix)).Dispose();
                 }
                 catch (Exception ex)
                 {
@@ -107,8 +105,7 @@ namespace Lorrator.UploadLibrary
             foreach (int count in info.Count)
             {
                 // The counts are written as unsigned, so a raw value of -1 prints as 4294967295.
-                UInt32 countValue = (UInt32)count;
-                message.AppendFormat(",{0}", countValue);
+                message.AppendFormat(",{0}", (UInt32)count);
             }
 
             // A missing reading is written as a quoted empty string, so the column count stays the

@@ -7,9 +7,11 @@ using TP.Library.Sockets.Connectionless;
 using TP.Library.Threading;
 using TP.Library.Threading.Sockets;
 using Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Controller;
+using Lorrator.Library.DataEntities.Messages.Events;
 using Lorrator.Library.Discovery.Protocols;
 using Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Interfaces;
 using Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Messages;
+using Lorrator.MODTCPLibrary.Interfaces.Messages;
 
 namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor
 {
@@ -17,7 +19,7 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor
     /// Runs discovery on one message thread: timer ticks, socket events and queued actions all
     /// reach the controller from that thread.
     /// </summary>
-    public class ServiceDiscoveryThread : ICommsTalker, Lorrator.MODTCPLibrary.Interfaces.Messages.IEventListener, IDiscoveryTalker
+    public class ServiceDiscoveryThread : ICommsTalker, IEventListener, IDiscoveryTalker
     {        
         /// <summary>
         /// Callback IDs passed to the message thread; each must be distinct.
@@ -334,34 +336,34 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor
             }
             catch (Exception e)
             {
-                System.Diagnostics.Trace.WriteLine(e.Message);
+                Trace.WriteLine(e.Message);
                 udpClient?.Close();
             }
         }
 
         private void SendCompleteCallback(IAsyncResult ar)
         {
-            UdpClient udpClient = (UdpClient)(ar.AsyncState);
+            UdpClient udpClient = (UdpClient)ar.AsyncState;
             try
             {
                 udpClient.EndSend(ar);
             }
             catch (Exception e)
             {
-                System.Diagnostics.Trace.WriteLine(e.Message);
+                Trace.WriteLine(e.Message);
             }
             udpClient.Close();
         }
 
-        void MODTCPLibrary.Interfaces.Messages.IEventListener.ProcessDebug(Library.DataEntities.Messages.Events.EventDebugMessage message)
+        void IEventListener.ProcessDebug(EventDebugMessage message)
         {
         }
 
-        void MODTCPLibrary.Interfaces.Messages.IEventListener.ProcessInfo(Library.DataEntities.Messages.Events.EventInfoMessage message)
+        void IEventListener.ProcessInfo(EventInfoMessage message)
         {
         }
 
-        void MODTCPLibrary.Interfaces.Messages.IEventListener.ProcessError(Library.DataEntities.Messages.Events.EventErrorMessage message)
+        void IEventListener.ProcessError(EventErrorMessage message)
         {
         }
 
@@ -370,8 +372,7 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor
         /// </summary>
         void IDiscoveryTalker.LostCommsToService()
         {
-            LostConnectionToServiceMessage message = new Messages.LostConnectionToServiceMessage();
-            actionQueue.Enqueue(message);
+            actionQueue.Enqueue(new LostConnectionToServiceMessage());
         }
     }
 }

@@ -1,8 +1,14 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using Lorrator.Library.Helpers;
 using Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor;
 using Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Controller;
 using Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Interfaces;
 using Lorrator.StatusLibrary.DataEntities;
 using Lorrator.LPAStatus.MQTTCommsProcessor;
+using TP.Library.Helpers;
 
 namespace Lorrator.LPAStatus.DataModel
 {
@@ -27,19 +33,19 @@ namespace Lorrator.LPAStatus.DataModel
             MQTTStatusClientConfiguration configuration = null;
             try
             {
-                string assemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                string filename = System.IO.Path.Combine(
-                    System.IO.Path.GetDirectoryName(assemblyPath),
+                string assemblyPath = Assembly.GetExecutingAssembly().Location;
+                string filename = Path.Combine(
+                    Path.GetDirectoryName(assemblyPath),
                     "MQTTStatusClientConfiguration.xml");
 
-                if (System.IO.File.Exists(filename))
+                if (File.Exists(filename))
                 {
-                    configuration = TP.Library.Helpers.XmlHelper.Read(filename, typeof(MQTTStatusClientConfiguration)) as MQTTStatusClientConfiguration;
+                    configuration = XmlHelper.Read(filename, typeof(MQTTStatusClientConfiguration)) as MQTTStatusClientConfiguration;
                     // A plain-text configuration is encrypted and written to EncryptFilename, with
                     // that name cleared first so it is not stored in the written file.
                     if (!configuration.ConnectionInformation.Encrypted)
                     {
-                        Lorrator.Library.Helpers.ConfigurationSafeHelper.Encrypt(configuration.ConnectionInformation, flipText);
+                        ConfigurationSafeHelper.Encrypt(configuration.ConnectionInformation, flipText);
 
                         if (configuration.ConnectionInformation.Encrypted)
                         {
@@ -47,19 +53,19 @@ namespace Lorrator.LPAStatus.DataModel
                             configuration.ConnectionInformation.EncryptFilename = null;
                             try
                             {
-                                TP.Library.Helpers.XmlHelper.Write(encryptedFilename, configuration);
+                                XmlHelper.Write(encryptedFilename, configuration);
                             }
-                            catch (System.Exception e)
+                            catch (Exception e)
                             {
                                 // The file stays as it was; the decryption below still runs.
-                                System.Diagnostics.Trace.WriteLine("Encrypted configuration not written: " + e.Message);
+                                Trace.WriteLine("Encrypted configuration not written: " + e.Message);
                             }
                         }
                     }
 
                     // The in-memory copy is always decrypted before use, whether or not the file
                     // was just encrypted.
-                    Lorrator.Library.Helpers.ConfigurationUnsafeHelper.Decrypt(configuration.ConnectionInformation, flipText);
+                    ConfigurationUnsafeHelper.Decrypt(configuration.ConnectionInformation, flipText);
                 }
             }
             catch

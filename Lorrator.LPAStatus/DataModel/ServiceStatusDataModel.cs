@@ -159,7 +159,7 @@ namespace Lorrator.LPAStatus.DataModel
                             HardwareAddress = statusCollection.HardwareAddress,
                             Address = statusCollection.Address
                         },
-                        PreviousResults = new System.Collections.Generic.List<StatusResult>()
+                        PreviousResults = new List<StatusResult>()
                     };
                     if (Update(deviceInfo))
                     {

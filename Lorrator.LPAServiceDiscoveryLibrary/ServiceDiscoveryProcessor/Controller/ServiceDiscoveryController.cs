@@ -326,7 +326,7 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Controll
                 {
                     EventListener.ProcessDebug(new EventDebugMessage() { Text = text });
                 }
-                System.Diagnostics.Trace.WriteLine(text);
+                Trace.WriteLine(text);
             }
         }
 
@@ -339,7 +339,7 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Controll
             {
                 EventListener.ProcessDebug(new EventDebugMessage() { Text = text });
             }
-            System.Diagnostics.Trace.WriteLine(text);
+            Trace.WriteLine(text);
         }
 
         private void VisitNetwork(NetworkDiscoveryResponseMessage payload)
@@ -382,7 +382,7 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Controll
                 {
                     EventListener.ProcessDebug(new EventDebugMessage() { Text = text });
                 }
-                System.Diagnostics.Trace.WriteLine(text);
+                Trace.WriteLine(text);
             }
         }
 
@@ -395,7 +395,7 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Controll
             {
                 EventListener.ProcessDebug(new EventDebugMessage() { Text = text });
             }
-            System.Diagnostics.Trace.WriteLine(text);
+            Trace.WriteLine(text);
         }
 
         private void VisitAction(LostConnectionToServiceMessage payload)

@@ -3,15 +3,15 @@ namespace Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Interfac
     public enum ServerConnectionState
     {
         DisconnectFromMQTT,
-        ConnectedToMQTT
-        , ServerOK
-        ,ServerOff
-         , ServerFault
-        , Discovered
-        , Connected
-        , HardwareReceiving
-        , HardwareOK
-        , HardwareStopped
+        ConnectedToMQTT,
+        ServerOK,
+        ServerOff,
+        ServerFault,
+        Discovered,
+        Connected,
+        HardwareReceiving,
+        HardwareOK,
+        HardwareStopped
     }
 
     /// <summary>

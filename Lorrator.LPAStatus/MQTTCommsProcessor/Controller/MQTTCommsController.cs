@@ -1,10 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
-using System.Windows;
+using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using Lorrator.Library.MQTT;
 using Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor;
 using Lorrator.LPAServiceDiscoveryLibrary.ServiceDiscoveryProcessor.Interfaces;
 using Lorrator.LPAStatus.DataModel;
 using Lorrator.LPAStatus.MQTTCommsProcessor.Interfaces;
+using Lorrator.StatusLibrary;
+using Lorrator.StatusLibrary.DataEntities;
 using uPLibrary.Networking.M2Mqtt.Messages;
 
 namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
@@ -185,21 +192,21 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
         /// <summary>
         /// Any letter other than N, H or L maps to Unknown.
         /// </summary>
-        Lorrator.StatusLibrary.HardwareAlarm.AlarmType LetterToAlarmType(char letter)
+        HardwareAlarm.AlarmType LetterToAlarmType(char letter)
         {
             switch (letter)
             {
                 case 'N':
-                    return Lorrator.StatusLibrary.HardwareAlarm.AlarmType.None;
+                    return HardwareAlarm.AlarmType.None;
 
                 case 'H':
-                    return Lorrator.StatusLibrary.HardwareAlarm.AlarmType.High;
+                    return HardwareAlarm.AlarmType.High;
 
                 case 'L':
-                    return Lorrator.StatusLibrary.HardwareAlarm.AlarmType.Low;
+                    return HardwareAlarm.AlarmType.Low;
 
                 default:
-                    return Lorrator.StatusLibrary.HardwareAlarm.AlarmType.Unknown;
+                    return HardwareAlarm.AlarmType.Unknown;
             }
         }
 
@@ -213,7 +220,7 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
             {
                 ChangeState(ServerConnectionState.HardwareOK);
             }
-            var resultLine = System.Text.Encoding.ASCII.GetString(message);
+            var resultLine = Encoding.ASCII.GetString(message);
             // A payload starting with '{' is read as JSON. An empty payload throws here and is
             // caught by the caller.
             if (resultLine[0] == '{')
@@ -233,16 +240,16 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
         /// </summary>
         private void CreateFromCSV(string topic, string resultLine)
         {
-            var details = new Lorrator.StatusLibrary.DataEntities.StatusCollection()
+            var details = new StatusCollection()
             {
                 HardwareAddress = topic,
                 Address = topic,
                 Identifier = topic,
-                Results = new System.Collections.Generic.List<Lorrator.StatusLibrary.DataEntities.StatusResult>()
+                Results = new List<StatusResult>()
             };
 
             string[] split = resultLine.Split(',');
-            var statusResult = new Lorrator.StatusLibrary.DataEntities.StatusResult()
+            var statusResult = new StatusResult()
             {
                 TestNumber = Int32.Parse(split[0]),
                 TestDateTime = DateTime.Parse(split[1]),
@@ -257,7 +264,7 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
                         Int32.Parse(split[9])
                  }
             };
-            var info = new Lorrator.StatusLibrary.DataEntities.FullDeviceInfo()
+            var info = new FullDeviceInfo()
             {
                 HardwareAddress = topic,
                 Address = topic,
@@ -284,12 +291,12 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
                             break;
 
                         case "RH":
-                            statusResult.RH = Double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                            statusResult.RH = Double.Parse(value, CultureInfo.InvariantCulture);
                             info.RH = statusResult.RH.Value;
                             break;
 
                         case "TP":
-                            statusResult.Temperature = Double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                            statusResult.Temperature = Double.Parse(value, CultureInfo.InvariantCulture);
                             info.Temperature = statusResult.Temperature.Value;
                             break;
 
@@ -323,10 +330,10 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
 
             details.Results.Add(statusResult);
 
-            var deviceInfo = new Lorrator.StatusLibrary.DataEntities.DeviceInformation
+            var deviceInfo = new DeviceInformation
             {
                 FullInfo = info,
-                PreviousResults = new System.Collections.Generic.List<Lorrator.StatusLibrary.DataEntities.StatusResult>()
+                PreviousResults = new List<StatusResult>()
             };
             // The device info goes first so the device exists before its results are applied.
             DataModelLocator.ServiceStatusDataModel.Update(deviceInfo);
@@ -338,21 +345,21 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
         /// </summary>
         private void CreateFromJSON(string topic, string resultLine)
         {
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(resultLine);
+            byte[] bytes = Encoding.UTF8.GetBytes(resultLine);
             try
             {
-                Lorrator.Library.MQTT.MQTTJSON sensorInformation = null;
-                Lorrator.StatusLibrary.DataEntities.StatusResult statusResult = null;
-                using (var stream = new System.IO.MemoryStream(bytes))
+                MQTTJSON sensorInformation = null;
+                StatusResult statusResult = null;
+                using (var stream = new MemoryStream(bytes))
                 {
-                    System.Runtime.Serialization.Json.DataContractJsonSerializer serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(Lorrator.Library.MQTT.MQTTJSON));
-                    sensorInformation = serializer.ReadObject(stream) as Lorrator.Library.MQTT.MQTTJSON;
+                    DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(MQTTJSON));
+                    sensorInformation = serializer.ReadObject(stream) as MQTTJSON;
                     stream.Close();
-                    var testDateTime = DateTime.Parse(sensorInformation.TestDateTime, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AdjustToUniversal);
+                    var testDateTime = DateTime.Parse(sensorInformation.TestDateTime, CultureInfo.CurrentCulture, DateTimeStyles.AdjustToUniversal);
 
                     if (sensorInformation != null)
                     {
-                        statusResult = new Lorrator.StatusLibrary.DataEntities.StatusResult()
+                        statusResult = new StatusResult()
                         {
                             TestNumber = sensorInformation.TestNumber,
                             TestDateTime = testDateTime,
@@ -380,15 +387,15 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
                 if (statusResult != null)
                 {
                     var identifier = sensorInformation.SerialNumber.ToString();
-                    var details = new Lorrator.StatusLibrary.DataEntities.StatusCollection()
+                    var details = new StatusCollection()
                     {
                         HardwareAddress = topic,
                         Address = topic,
                         Identifier = identifier,
-                        Results = new System.Collections.Generic.List<Lorrator.StatusLibrary.DataEntities.StatusResult>()
+                        Results = new List<StatusResult>()
                     };
 
-                    var info = new Lorrator.StatusLibrary.DataEntities.FullDeviceInfo()
+                    var info = new FullDeviceInfo()
                     {
                         HardwareAddress = topic,
                         ID = identifier,
@@ -407,10 +414,10 @@ namespace Lorrator.LPAStatus.MQTTCommsProcessor.Controller
                     }
                     details.Results.Add(statusResult);
 
-                    var deviceInfo = new Lorrator.StatusLibrary.DataEntities.DeviceInformation
+                    var deviceInfo = new DeviceInformation
                     {
                         FullInfo = info,
-                        PreviousResults = new System.Collections.Generic.List<Lorrator.StatusLibrary.DataEntities.StatusResult>()
+                        PreviousResults = new List<StatusResult>()
                     };
                     DataModelLocator.ServiceStatusDataModel.Update(deviceInfo);
                     // Results are keyed by the serial number, while the device address is the full
